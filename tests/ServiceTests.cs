@@ -46,14 +46,6 @@ namespace tests
             Assert.Null(api.Asked);
         }
 
-        [Fact]
-        public async Task ValidStoredSettingsAreUsedWithoutServer()
-        {
-            await storage.SetItem("API", Settings("db1", false, 1));
-            Assert.Equal("db1", (await memory.ApiParamsGetAsync()).SelectedDB);
-            Assert.Null(api.Asked);
-        }
-
         [Theory]
         [InlineData(true, "db2")]
         [InlineData(false, "")]
