@@ -54,8 +54,9 @@ namespace tests
             await storage.SetItem("API", Settings("db2", isDebug, -1));
             await memory.ApiParamsGetAsync();
             Assert.Equal(asked, api.Asked);
-            Assert.Equal(asked, (await storage.GetItem<APIJson>("API")).SelectedDB);
-            Assert.True((await storage.GetItem<APIJson>("API")).EndDate > DateTime.Now);
+            var stored = await storage.GetItem<APIJson>("API");
+            Assert.Equal(asked, stored.SelectedDB);
+            Assert.True(stored.EndDate > DateTime.Now);
         }
 
         [Fact]
