@@ -89,58 +89,64 @@ namespace wMalice_Code
             }
             filling = true;
             string debugSelectedDB = "";
-            if (_ApiParams==null)
+            try
             {
-
-                APIJson bb = await LocalStorageService.GetItem<APIJson>("API");
-                if (bb != null)
+                if (_ApiParams==null)
                 {
-                    // An expired stored entry is not loaded, so the server is asked for fresh
-                    // settings.
-                    if(bb.EndDate> DateTime.Now)
+
+                    APIJson bb = await LocalStorageService.GetItem<APIJson>("API");
+                    if (bb != null)
                     {
-                        _ApiParams = bb;
-                        Console.WriteLine("ApiParamsGetAsync : found in localstorage");
+                        // An expired stored entry is not loaded, so the server is asked for fresh
+                        // settings.
+                        if(bb.EndDate> DateTime.Now)
+                        {
+                            _ApiParams = bb;
+                            Console.WriteLine("ApiParamsGetAsync : found in localstorage");
+                        }
+                        else
+                        {
+                            if (bb.IsDebug)
+                            {
+                                // A debug entry keeps its selected database across expiry by passing
+                                // it to the server request.
+                                debugSelectedDB=bb.SelectedDB;
+                            }
+                            Console.WriteLine("ApiParamsGetAsync : found in localstorage, but expired");
+                        }
+
                     }
                     else
                     {
-                        if (bb.IsDebug)
-                        {
-                            // A debug entry keeps its selected database across expiry by passing
-                            // it to the server request.
-                            debugSelectedDB=bb.SelectedDB;
-                        }
-                        Console.WriteLine("ApiParamsGetAsync : found in localstorage, but expired");
+                        Console.WriteLine("ApiParamsGetAsync : not found");
                     }
-
                 }
                 else
                 {
-                    Console.WriteLine("ApiParamsGetAsync : not found");
-                }
-            }
-            else
-            {
-                if (_ApiParams.EndDate<DateTime.Now)
-                {
-                    Console.WriteLine("ApiParamsGetAsync : found in memory, but expired");
-                    if (_ApiParams.IsDebug)
+                    if (_ApiParams.EndDate<DateTime.Now)
                     {
-                        debugSelectedDB = _ApiParams.SelectedDB;
-                    }
-                    _ApiParams = null;
-                    // Not awaited, so the removal may still be pending when the method returns.
-                    LocalStorageService.RemoveItem("API");
+                        Console.WriteLine("ApiParamsGetAsync : found in memory, but expired");
+                        if (_ApiParams.IsDebug)
+                        {
+                            debugSelectedDB = _ApiParams.SelectedDB;
+                        }
+                        _ApiParams = null;
+                        // Not awaited, so the removal may still be pending when the method returns.
+                        LocalStorageService.RemoveItem("API");
                    
-                }
-                else
-                {
-                    Console.WriteLine("ApiParamsGetAsync : found in memory");
+                    }
+                    else
+                    {
+                        Console.WriteLine("ApiParamsGetAsync : found in memory");
+                    }
                 }
             }
-            // The flag is released before the server call, so two callers can both reach the
-            // server fetch.
-            filling = false;
+            finally
+            {
+                // The flag is released before the server call, so two callers can both reach the
+                // server fetch.
+                filling = false;
+            }
             // Without a ClientToApi, null is returned when nothing valid is cached.
             if (_ApiParams==null && ClientToApi!=null)
             {
@@ -198,42 +204,48 @@ namespace wMalice_Code
                 await Task.Delay(5);
             }
             filling = true;
-            if (_User == null)
+            try
             {
-
-                // The storage key is ClientUserType, so Init must run before this method.
-                ApiUser bb = await LocalStorageService.GetItem<ApiUser>(ClientUserType);
-                if (bb != null)
+                if (_User == null)
                 {
-                    if (bb.EndDate > DateTime.Now)
-                    {
-                        _User = bb;
-                        Console.WriteLine("UserGetAsync : found in localstorage " + bb.Name);
-                    }
-                    else
-                    {
-                        // Not awaited; the removal runs in the background.
-                        LocalStorageService.RemoveItem(ClientUserType);
-                        Console.WriteLine("UserGetAsync : found in localstorage, but expired " + bb.Name);
-                    }
 
-                }
-            }
-            else
-            {
-                if (_User.EndDate < DateTime.Now)
-                {
-                    Console.WriteLine("UserGetAsync in memory : expired " + _User.Name);
-                    _User = null;
-                    LocalStorageService.RemoveItem(ClientUserType);
+                    // The storage key is ClientUserType, so Init must run before this method.
+                    ApiUser bb = await LocalStorageService.GetItem<ApiUser>(ClientUserType);
+                    if (bb != null)
+                    {
+                        if (bb.EndDate > DateTime.Now)
+                        {
+                            _User = bb;
+                            Console.WriteLine("UserGetAsync : found in localstorage " + bb.Name);
+                        }
+                        else
+                        {
+                            // Not awaited; the removal runs in the background.
+                            LocalStorageService.RemoveItem(ClientUserType);
+                            Console.WriteLine("UserGetAsync : found in localstorage, but expired " + bb.Name);
+                        }
 
+                    }
                 }
                 else
                 {
-                    Console.WriteLine("UserGetAsync in memory : found " + _User.Name);
+                    if (_User.EndDate < DateTime.Now)
+                    {
+                        Console.WriteLine("UserGetAsync in memory : expired " + _User.Name);
+                        _User = null;
+                        LocalStorageService.RemoveItem(ClientUserType);
+
+                    }
+                    else
+                    {
+                        Console.WriteLine("UserGetAsync in memory : found " + _User.Name);
+                    }
                 }
             }
-           filling = false;
+            finally
+            {
+                filling = false;
+            }
 
             return _User;
         }

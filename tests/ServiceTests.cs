@@ -97,6 +97,18 @@ namespace tests
         }
 
         [Fact]
+        public async Task UnreadableStoredEntryFailsTheReadWithoutBlockingLaterOnes()
+        {
+            js.Store["API"] = "{";
+            js.Store["user"] = "{";
+            await Assert.ThrowsAnyAsync<System.Text.Json.JsonException>(() => memory.ApiParamsGetAsync());
+            await Assert.ThrowsAnyAsync<System.Text.Json.JsonException>(() => users.UserGetAsync());
+            js.Store.Clear();
+            Assert.NotNull(await memory.ApiParamsGetAsync().WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Null(await users.UserGetAsync().WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public void EventsAreRaisedUntilCleared()
         {
             int refreshed = 0;
