@@ -24,12 +24,12 @@ namespace wMalice_Code
         {
             // A missing key comes back from getItem as null, so the method returns default and
             // never deserializes.
-            string bb = await _jsRuntime.InvokeAsync<string>("localStorage.getItem", key);
-            if (bb == null)
+            string stored = await _jsRuntime.InvokeAsync<string>("localStorage.getItem", key);
+            if (stored == null)
             {
                 return default;
             }
-            return JsonSerializer.Deserialize<T>(decode(bb));
+            return JsonSerializer.Deserialize<T>(decode(stored));
         }
 
         public async Task SetItem<T>(string key, T value)

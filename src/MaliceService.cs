@@ -61,14 +61,14 @@ namespace wMalice_Code
 
         public async Task<string> ApiParamsGetCurrentDb()
         {
-            APIJson bb = await LocalStorageService.GetItem<APIJson>("API");
-            if (bb != null)
+            APIJson stored = await LocalStorageService.GetItem<APIJson>("API");
+            if (stored != null)
             {
                 // A debug entry counts as current even past its EndDate, unlike in
                 // ApiParamsGetAsync.
-                if (bb.IsDebug || bb.EndDate > DateTime.Now)
+                if (stored.IsDebug || stored.EndDate > DateTime.Now)
                 {
-                    return bb.SelectedDB;
+                    return stored.SelectedDB;
                 }
             }
             // Empty string means no stored settings or expired settings.
@@ -94,23 +94,23 @@ namespace wMalice_Code
                 if (_ApiParams==null)
                 {
 
-                    APIJson bb = await LocalStorageService.GetItem<APIJson>("API");
-                    if (bb != null)
+                    APIJson stored = await LocalStorageService.GetItem<APIJson>("API");
+                    if (stored != null)
                     {
                         // An expired stored entry is not loaded, so the server is asked for fresh
                         // settings.
-                        if(bb.EndDate> DateTime.Now)
+                        if(stored.EndDate> DateTime.Now)
                         {
-                            _ApiParams = bb;
+                            _ApiParams = stored;
                             Console.WriteLine("ApiParamsGetAsync : found in localstorage");
                         }
                         else
                         {
-                            if (bb.IsDebug)
+                            if (stored.IsDebug)
                             {
                                 // A debug entry keeps its selected database across expiry by passing
                                 // it to the server request.
-                                debugSelectedDB=bb.SelectedDB;
+                                debugSelectedDB=stored.SelectedDB;
                             }
                             Console.WriteLine("ApiParamsGetAsync : found in localstorage, but expired");
                         }
@@ -210,19 +210,19 @@ namespace wMalice_Code
                 {
 
                     // The storage key is ClientUserType, so Init must run before this method.
-                    ApiUser bb = await LocalStorageService.GetItem<ApiUser>(ClientUserType);
-                    if (bb != null)
+                    ApiUser stored = await LocalStorageService.GetItem<ApiUser>(ClientUserType);
+                    if (stored != null)
                     {
-                        if (bb.EndDate > DateTime.Now)
+                        if (stored.EndDate > DateTime.Now)
                         {
-                            _User = bb;
-                            Console.WriteLine("UserGetAsync : found in localstorage " + bb.Name);
+                            _User = stored;
+                            Console.WriteLine("UserGetAsync : found in localstorage " + stored.Name);
                         }
                         else
                         {
                             // Not awaited; the removal runs in the background.
                             LocalStorageService.RemoveItem(ClientUserType);
-                            Console.WriteLine("UserGetAsync : found in localstorage, but expired " + bb.Name);
+                            Console.WriteLine("UserGetAsync : found in localstorage, but expired " + stored.Name);
                         }
 
                     }
