@@ -150,8 +150,7 @@ namespace wMalice_Code
             // Without a ClientToApi, null is returned when nothing valid is cached.
             if (_ApiParams==null && ClientToApi!=null)
             {
-                APIJson dd =  await ClientToApi.GetApiParamsFromServerAsync(debugSelectedDB);
-                _ApiParams = dd;
+                _ApiParams = await ClientToApi.GetApiParamsFromServerAsync(debugSelectedDB);
                 await ApiParamsSetAsync(_ApiParams);
             }
             return _ApiParams;
